@@ -6,6 +6,7 @@ using System.IO;
 public class Config : MonoBehaviour
 {
 	public string ServerUrl = "http://localhost:3000";
+	public string MqttUrl = "tcp://203.0.113.10:1883";
     public float playSpeed;
 
 	public static Config instance;
@@ -25,11 +26,13 @@ public class Config : MonoBehaviour
         var strFile = File.ReadAllText(dir);
         this.ServerUrl = JsonConvert.DeserializeObject<Config.Data>(strFile).ServerUrl;
         this.playSpeed = JsonConvert.DeserializeObject<Config.Data>(strFile).playSpeed;
+        this.MqttUrl = JsonConvert.DeserializeObject<Config.Data>(strFile).MqttUrl;
     }
     public class Data
     {
         public string ServerUrl { get; set; }
         public float playSpeed { get; set; }
+        public string MqttUrl { get; set; }
 
         public Data()
         {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using BestHTTP;
-using VRData;
+using static VRData;
 using System;
 using System.Text;
 using UnityEngine.UI;
@@ -88,7 +88,7 @@ public class VRPano : MonoBehaviour
 
     File ConvertToFile(int ind)
     {
-        return new File() { title = VRData.VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].title, path = PanosData[ind].path, type = 4, thumb = PanosData[ind].thumb, execute_path = null, body = VRData.VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].body, panorama_list = null };
+        return new File() { title = VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].title, path = PanosData[ind].path, type = 4, thumb = PanosData[ind].thumb, execute_path = null, body = VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].body, panorama_list = null };
     }
 
     void UpdatePano(int ind)
@@ -163,7 +163,7 @@ public class VRPano : MonoBehaviour
     private void OnEnable()
     {
         Preview.SetActive(false);
-        PanosData = VRData.VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].panorama_list;
+        PanosData = VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].panorama_list;
         if (PanosData.Count > 0)
         {
             PanoClicked(0);
@@ -182,6 +182,6 @@ public class VRPano : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        PanosData = VRData.VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].panorama_list;
+        PanosData = VRData.instance.DLClasses.classes[ClassIndex].files[FileIndex].panorama_list;
     }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using Newtonsoft.Json;
 using BestHTTP;
 using System;
-using VRData;
+using static VRData;
 
 public class WFData : MonoBehaviour
 {

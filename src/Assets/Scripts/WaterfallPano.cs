@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using BestHTTP;
-using VRData;
+using static VRData;
 using System;
 using System.Text;
 using UnityEngine.UI;

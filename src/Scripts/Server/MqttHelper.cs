@@ -7,7 +7,7 @@ public class MqttHelper : MonoBehaviour {
     private bool isInvoke;
 
     private void Start() {
-        _client = MqttClientFactory.CreateClient("tcp://203.0.113.10:1883", Guid.NewGuid().ToString(), "YOUR_MQTT_USERNAME", "YOUR_MQTT_PASSWORD", null);
+        _client = MqttClientFactory.CreateClient(Config.instance.MqttUrl, Guid.NewGuid().ToString(), "YOUR_MQTT_USERNAME", "YOUR_MQTT_PASSWORD", null);
         _client.Connected += _client_Connected;
         _client.ConnectionLost += _client_ConnectionLost;
         _client.PublishArrived += _client_PublishArrived;

@@ -1,0 +1,135 @@
+// Test helper: the hall as a person meets it. The start's scene, on the server stand-in started in this process
+// on free ports with the data the test writes; input goes through the start's commands, frames are pumped until
+// a result shows.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Exhibition;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public sealed class Hall : IDisposable
+{
+	static readonly StringWriter log = new StringWriter();
+	readonly string data = Path.Combine(Path.GetTempPath(), "hall-" + Guid.NewGuid().ToString("N"));
+	public readonly ExhibitionServer Server;
+	public readonly string Url;
+	public readonly int MqttPort = FreePort();
+
+	static Hall()
+	{
+		Console.SetOut(TextWriter.Synchronized(log));
+	}
+
+	public Hall(Action<Hall> writeData = null, float playSpeed = 1)
+	{
+		Url = "http://localhost:" + FreePort();
+		writeData?.Invoke(this);
+		Directory.CreateDirectory(data);
+		Server = new ExhibitionServer(data, Url + "/", MqttPort);
+		Server.Start();
+		Directory.CreateDirectory(Application.streamingAssetsPath);
+		File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "config.txt"),
+			JsonConvert.SerializeObject(new { ServerUrl = Url, playSpeed, MqttUrl = "tcp://localhost:" + MqttPort }));
+		lock (log) log.GetStringBuilder().Clear();
+		Scene.Load();
+		Frames(2);
+	}
+
+	static int FreePort()
+	{
+		var l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	public static string Log { get { lock (log) return log.ToString(); } }
+
+	public void Write(string path, object json) { Write(path, JsonConvert.SerializeObject(json)); }
+
+	public void Write(string path, string text)
+	{
+		string file = Path.Combine(data, path);
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllText(file, text);
+	}
+
+	public string Image(string name)
+	{
+		string file = Path.Combine(data, "img", name);
+		Directory.CreateDirectory(Path.GetDirectoryName(file));
+		File.WriteAllBytes(file, new byte[] { 1, 2, 3, 4, 5, 6, 7 });
+		return Url + "/img/" + name;
+	}
+
+	public void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Engine.Frame();
+			Thread.Sleep(5);
+		}
+	}
+
+	/// <summary>Passes on each line as the start does, a frame after each.</summary>
+	public void Do(params string[] lines)
+	{
+		foreach (var line in lines)
+		{
+			Commands.Handle(line);
+			Assert.DoesNotContain("> " + line.Split(' ').ElementAtOrDefault(1) + ":", Log);
+			Frames(1);
+		}
+	}
+
+	public void Until(Func<bool> done, double seconds = 10)
+	{
+		var limit = DateTime.Now.AddSeconds(seconds);
+		while (!done())
+		{
+			Assert.True(DateTime.Now < limit, "timed out; log:\n" + Log);
+			Frames(1);
+		}
+	}
+
+	public static GameObject Go(string path) { return Commands.Find(path); }
+
+	public static bool Shown(string path) { return Go(path) != null && Go(path).activeInHierarchy; }
+
+	public static string Text(string path) { return Go(path).GetComponent<Text>().text; }
+
+	public static Text Mode { get { return Go("Canvas/Nav/Mode").GetComponent<Text>(); } }
+
+	/// <summary>Waits for the mode line to read text.</summary>
+	public void ModeIs(string text) { Until(() => Mode.text == text); }
+
+	/// <summary>Waits for the n-th request of that method and path to reach the server.</summary>
+	public ExhibitionServer.Received Got(string method, string path, int n = 1)
+	{
+		ExhibitionServer.Received found = null;
+		Until(() => (found = Server.Requests.Where(r => r.Method == method && r.Path == path).Skip(n - 1).FirstOrDefault()) != null);
+		return found;
+	}
+
+	public void LogIn()
+	{
+		Do("type Canvas/Login/Ac staff", "type Canvas/Login/Pw secret", "click Canvas/Login/LoginBtn");
+		Until(() => Shown("Canvas/Zone"));
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		Server.Dispose();
+		Directory.Delete(data, true);
+	}
+}

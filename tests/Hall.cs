@@ -43,13 +43,24 @@ public sealed class Hall : IDisposable
 		Frames(2);
 	}
 
-	static int FreePort()
+	public static int FreePort()
 	{
 		var l = new TcpListener(IPAddress.Loopback, 0);
 		l.Start();
 		int port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();
 		return port;
+	}
+
+	/// <summary>The sample video that ships with the server stand-in.</summary>
+	public static string Video
+	{
+		get
+		{
+			var dir = new DirectoryInfo(AppContext.BaseDirectory);
+			while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+			return Path.Combine(dir.FullName, "stubs", "Server", "data", "media", "sample.mp4");
+		}
 	}
 
 	public static string Log { get { lock (log) return log.ToString(); } }

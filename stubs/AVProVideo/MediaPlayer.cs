@@ -6,11 +6,11 @@ using UnityEngine.Events;
 
 namespace RenderHeads.Media.AVProVideo
 {
-	public enum ErrorCode { None, LoadFailed }
+	public enum ErrorCode { None }
 
 	public class MediaPlayerEvent : UnityEvent<MediaPlayer, MediaPlayerEvent.EventType, ErrorCode>
 	{
-		public enum EventType { ReadyToPlay, FinishedPlaying }
+		public enum EventType { ReadyToPlay }
 	}
 
 	public interface IMediaControl
@@ -58,10 +58,7 @@ namespace RenderHeads.Media.AVProVideo
 		public void Play() { playing = opened; }
 		public void Pause() { playing = false; }
 
-		public void Stop()
-		{
-			playing = false;
-		}
+		public void Stop() { playing = false; }
 
 		public void Rewind(bool pause)
 		{
@@ -91,7 +88,6 @@ namespace RenderHeads.Media.AVProVideo
 			{
 				timeMs = durationMs;
 				playing = false;
-				Events.Invoke(this, MediaPlayerEvent.EventType.FinishedPlaying, ErrorCode.None);
 			}
 		}
 	}

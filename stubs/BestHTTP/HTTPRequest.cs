@@ -21,7 +21,6 @@ namespace BestHTTP
 
 	public class HTTPResponse
 	{
-		public int StatusCode { get; internal set; }
 		public byte[] Data { get; internal set; }
 		public string DataAsText { get { return Data == null ? null : Encoding.UTF8.GetString(Data); } }
 	}
@@ -124,7 +123,7 @@ namespace BestHTTP
 					else message.Headers.TryAddWithoutValidation(h.Key, h.Value);
 				}
 				using (var reply = await client.SendAsync(message, cancel.Token))
-					return new HTTPResponse { StatusCode = (int)reply.StatusCode, Data = await reply.Content.ReadAsByteArrayAsync(cancel.Token) };
+					return new HTTPResponse { Data = await reply.Content.ReadAsByteArrayAsync(cancel.Token) };
 			}
 		}
 

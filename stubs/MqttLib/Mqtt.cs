@@ -8,7 +8,7 @@ using MQTTnet.Protocol;
 
 namespace MqttLib
 {
-	public enum QoS { FireAndForget = 0, AtLeastOnce = 1, OnceAndOnceOnly = 2 }
+	public enum QoS { FireAndForget = 0 }
 
 	public delegate void ConnectionDelegate(object sender, EventArgs e);
 

@@ -10,6 +10,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public class SerializeField : Attribute { }
 
+#pragma warning disable CS0660, CS0661 // Equals stays reference equality, for the engine's own lists.
 	public class Object
 	{
 		internal bool destroyed;
@@ -26,9 +27,7 @@ namespace UnityEngine
 
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 
-		public override bool Equals(object other) { return other is Object o ? this == o : other is null && destroyed; }
-
-		public override int GetHashCode() { return base.GetHashCode(); }
+#pragma warning restore CS0660, CS0661
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
@@ -104,8 +103,6 @@ namespace UnityEngine
 							if (c is T found) return found;
 			return null;
 		}
-
-		public override string ToString() { return name; }
 	}
 
 	public sealed class GameObject : Object
@@ -113,8 +110,6 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		public bool activeSelf { get; internal set; } = true;
 		public Transform transform { get; }
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name) : this(name, true) { }
 

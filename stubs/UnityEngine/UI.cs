@@ -16,10 +16,6 @@ namespace UnityEngine.Events
 
 		protected void Add(Delegate d) { listeners.Add(d); }
 
-		protected void Remove(Delegate d) { listeners.Remove(d); }
-
-		public void RemoveAllListeners() { listeners.Clear(); }
-
 		// Each listener runs; one that throws is logged and the others still run.
 		protected void InvokeAll(params object[] args)
 		{
@@ -30,21 +26,18 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { InvokeAll(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { InvokeAll(arg0); }
 	}
 
 	public class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { InvokeAll(arg0, arg1, arg2); }
 	}
 }

@@ -59,7 +59,7 @@ public static class Commands
 				var field = Target<InputField>(path);
 				if (field == null) break;
 				foreach (var handler in field.gameObject.GetComponents<ISelectHandler>())
-					Engine.Run(() => handler.OnSelect(new BaseEventData()));
+					Engine.Guard(() => handler.OnSelect(new BaseEventData()));
 				field.text = words.Length > 2 ? words[2] : "";
 				field.onEndEdit.Invoke(field.text);
 				break;

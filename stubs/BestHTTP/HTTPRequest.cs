@@ -43,7 +43,7 @@ namespace BestHTTP
 
 		void Update()
 		{
-			while (callbacks.TryDequeue(out var callback)) Engine.Run(callback);
+			while (callbacks.TryDequeue(out var callback)) Engine.Guard(callback);
 		}
 	}
 

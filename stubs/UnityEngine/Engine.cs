@@ -97,11 +97,11 @@ namespace UnityEngine
 		static void Send(MonoBehaviour b, string message)
 		{
 			var m = FindMethod(b.GetType(), message);
-			if (m != null) Run(() => m.Invoke(b, null));
+			if (m != null) Guard(() => m.Invoke(b, null));
 		}
 
 		/// <summary>Runs an action; an exception is logged and the loop goes on.</summary>
-		public static void Run(Action action)
+		public static void Guard(Action action)
 		{
 			try { action(); }
 			catch (Exception e) { LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e); }
@@ -171,7 +171,7 @@ namespace UnityEngine
 		static void Step(Coroutine co)
 		{
 			bool more = false;
-			Run(() => more = co.routine.MoveNext());
+			Guard(() => more = co.routine.MoveNext());
 			if (!more || co.stopped)
 			{
 				co.stopped = true;
@@ -205,12 +205,12 @@ namespace UnityEngine
 				if (Time.time < i.next || !i.owner.enabledNow || !invokes.Contains(i)) continue;
 				if (i.rate > 0) i.next += i.rate; else invokes.Remove(i);
 				var m = FindMethod(i.owner.GetType(), i.method);
-				Run(() => m.Invoke(i.owner, null));
+				Guard(() => m.Invoke(i.owner, null));
 			}
 			foreach (var pair in pendingDestroy.Where(p => p.Value <= Time.time).ToList())
 			{
 				pendingDestroy.Remove(pair);
-				Run(pair.Key.DestroyNow);
+				Guard(pair.Key.DestroyNow);
 			}
 		}
 
@@ -219,7 +219,7 @@ namespace UnityEngine
 		{
 			while (!QuitRequested)
 			{
-				Run(betweenFrames);
+				Guard(betweenFrames);
 				if (QuitRequested) break;
 				Frame();
 				Thread.Sleep(frameMs);
@@ -230,7 +230,7 @@ namespace UnityEngine
 		/// <summary>Unloads the scene: every object is destroyed at once and the loop's state is cleared.</summary>
 		public static void Reset()
 		{
-			foreach (var root in roots.ToList()) Run(root.DestroyNow);
+			foreach (var root in roots.ToList()) Guard(root.DestroyNow);
 			roots.Clear();
 			behaviours.Clear();
 			coroutines.Clear();

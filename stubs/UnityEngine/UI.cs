@@ -19,7 +19,7 @@ namespace UnityEngine.Events
 		// Each listener runs; one that throws is logged and the others still run.
 		protected void InvokeAll(params object[] args)
 		{
-			foreach (var d in listeners.ToList()) Engine.Run(() => d.DynamicInvoke(args));
+			foreach (var d in listeners.ToList()) Engine.Guard(() => d.DynamicInvoke(args));
 		}
 	}
 

@@ -93,12 +93,12 @@ namespace BestHTTP
 					response = await Fetch();
 					State = HTTPRequestStates.Finished;
 				}
-				catch (ConnectTimeoutException) { State = HTTPRequestStates.ConnectionTimedOut; }
+				catch (HttpRequestException e) when (e.InnerException is ConnectTimeoutException) { State = HTTPRequestStates.ConnectionTimedOut; }
 				catch (OperationCanceledException) { State = HTTPRequestStates.TimedOut; }
 				catch (Exception e)
 				{
-					Exception = e is HttpRequestException && e.InnerException is ConnectTimeoutException ? null : e;
-					State = Exception == null ? HTTPRequestStates.ConnectionTimedOut : HTTPRequestStates.Error;
+					Exception = e;
+					State = HTTPRequestStates.Error;
 				}
 				delegator.Post(() => callback(this, response));
 			});

@@ -114,6 +114,8 @@ public sealed class Hall : IDisposable
 
 	public static GameObject Go(string path) { return Commands.Find(path); }
 
+	public static int Rows(string path) { return Go(path).transform.childCount; }
+
 	public static bool Shown(string path) { return Go(path) != null && Go(path).activeInHierarchy; }
 
 	public static string Text(string path) { return Go(path).GetComponent<Text>().text; }

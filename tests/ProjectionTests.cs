@@ -8,8 +8,6 @@ using static Hall;
 
 public class ProjectionTests
 {
-	static int Rows(string table) { return Go(table).transform.childCount; }
-
 	static void Open(Hall hall, string button)
 	{
 		hall.LogIn();

@@ -6,8 +6,6 @@ using static Hall;
 
 public class TouchTests
 {
-	static int Rows(string table) { return Go(table).transform.childCount; }
-
 	static void Open(Hall hall, string button, string view)
 	{
 		hall.LogIn();

@@ -108,6 +108,8 @@ public static class Commands
 		var renderer = go.GetComponent<MeshRenderer>();
 		if (renderer != null) text.Append(" texture=" + Bytes(renderer.material.mainTexture));
 		if (go.GetComponent<Camera>() != null) text.Append(" rotation=" + t.rotation);
+		var player = go.GetComponent<RenderHeads.Media.AVProVideo.MediaPlayer>();
+		if (player != null) text.Append(" time=" + Ms(player.Control.GetCurrentTimeMs()) + "/" + Ms(player.Info.GetDurationMs()) + "ms" + (player.Control.IsPlaying() ? " playing" : " paused"));
 		text.AppendLine();
 		for (int i = 0; i < t.childCount; i++)
 		{
@@ -118,6 +120,8 @@ public static class Commands
 			Show(child, path + "/" + name + (same > 1 ? "[" + index + "]" : ""), text);
 		}
 	}
+
+	static string Ms(float ms) { return ms.ToString("0.#", CultureInfo.InvariantCulture); }
 
 	static string Bytes(Texture texture)
 	{

@@ -62,7 +62,7 @@ public class ControlTests
 			hall.Do("click Canvas/Nav/BackBtn", "click Canvas/VRFiles/Files/File(Clone)[1]");
 			hall.Do("click Canvas/VRPage/VRCP/L");
 			var turned = Media.cam.transform.rotation;
-			Assert.InRange(turned.y, -0.0875f, -0.0870f);
+			Assert.InRange(turned.y, -0.0437f, -0.0435f);
 			Assert.Equal(0f, turned.x + turned.z);
 		}
 	}

@@ -2,6 +2,7 @@
 // on free ports with the data the test writes; input goes through the start's commands, frames are pumped until
 // a result shows.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -112,6 +113,26 @@ public sealed class Hall : IDisposable
 		}
 	}
 
+	public void Wait(float seconds)
+	{
+		float since = Time.time;
+		Until(() => Time.time > since + seconds);
+	}
+
+	/// <summary>Points the hall at a server that answers nothing, passes on the line, and checks that the list it opens
+	/// is asked for once in 2.5 s, not again while the first request waits.</summary>
+	public void AsksOnceOfASlowServer(string line)
+	{
+		using (var slow = new Mute(false))
+		{
+			Config.instance.ServerUrl = slow.Url;
+			Do(line);
+			Until(() => slow.Requests == 1);
+			Wait(2.5f);
+			Assert.Equal(1, slow.Requests);
+		}
+	}
+
 	public static GameObject Go(string path) { return Commands.Find(path); }
 
 	public static int Rows(string path) { return Go(path).transform.childCount; }
@@ -144,5 +165,50 @@ public sealed class Hall : IDisposable
 		Engine.Reset();
 		Server.Dispose();
 		Directory.Delete(data, true);
+	}
+}
+
+/// <summary>A server that counts the requests it gets: it holds each open and answers none (a slow server), or answers
+/// each with a line that is not HTTP (an erroring one).</summary>
+public sealed class Mute : IDisposable
+{
+	readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+	readonly List<Socket> held = new List<Socket>();
+	int requests;
+
+	public Mute(bool error)
+	{
+		listener.Start();
+		Accept(error);
+	}
+
+	public string Url { get { return "http://localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+	public int Requests { get { return Volatile.Read(ref requests); } }
+
+	async void Accept(bool error)
+	{
+		try
+		{
+			while (true)
+			{
+				var socket = await listener.AcceptSocketAsync();
+				await socket.ReceiveAsync(new byte[8192], SocketFlags.None);
+				Interlocked.Increment(ref requests);
+				if (!error) lock (held) held.Add(socket);
+				else
+				{
+					socket.Send(System.Text.Encoding.ASCII.GetBytes("?\r\n\r\n"));
+					socket.Close();
+				}
+			}
+		}
+		catch (Exception) { }
+	}
+
+	public void Dispose()
+	{
+		listener.Stop();
+		lock (held) held.ForEach(s => s.Close());
 	}
 }

@@ -87,23 +87,29 @@ public class ProjectionTests
 		}
 	}
 
+	// The one location's panorama page, opened from the waterfall's first menu.
+	static Hall PanoramaPage(System.Func<Hall, object[]> panoramas)
+	{
+		var hall = new Hall(h =>
+		{
+			h.Write("waterfall/lists/id=0", Lists());
+			h.Write("waterfall/locations/id0=0&id1=0&id2=0&id3=0", new { locations = new[] { Location("古道", panoramas(h)) } });
+		});
+		Open(hall, "WaterfallBtn");
+		hall.ModeIs("瀑布導覽");
+		hall.Do("click Canvas/WaterfallMenu/Menu0");
+		hall.Until(() => Options("Canvas/WaterfallDP/DP0").Length == 2);
+		hall.Do("click Canvas/WaterfallDP/GetBtn");
+		hall.Until(() => Rows("Canvas/WaterfallDP/Table/Rows") == 1);
+		hall.Do("click Canvas/WaterfallDP/Table/Rows/LocItem(Clone)/PanoBtn");
+		return hall;
+	}
+
 	[Fact]
 	public void WaterfallPanoramasShowThumbnailsAndPreviewAndCloseOnLeaving()
 	{
-		using (var hall = new Hall(h =>
+		using (var hall = PanoramaPage(h => Enumerable.Range(1, 6).Select(i => new { title = "環景", type = 4, thumb = h.Image("t" + i + ".png"), path = h.Image("p" + i + ".png") }).ToArray()))
 		{
-			h.Write("waterfall/lists/id=0", Lists());
-			var panos = Enumerable.Range(1, 6).Select(i => new { title = "環景", type = 4, thumb = h.Image("t" + i + ".png"), path = h.Image("p" + i + ".png") }).ToArray();
-			h.Write("waterfall/locations/id0=0&id1=0&id2=0&id3=0", new { locations = new[] { Location("古道", panos) } });
-		}))
-		{
-			Open(hall, "WaterfallBtn");
-			hall.ModeIs("瀑布導覽");
-			hall.Do("click Canvas/WaterfallMenu/Menu0");
-			hall.Until(() => Options("Canvas/WaterfallDP/DP0").Length == 2);
-			hall.Do("click Canvas/WaterfallDP/GetBtn");
-			hall.Until(() => Rows("Canvas/WaterfallDP/Table/Rows") == 1);
-			hall.Do("click Canvas/WaterfallDP/Table/Rows/LocItem(Clone)/PanoBtn");
 			Assert.EndsWith("/p1.png", (string)JObject.Parse(hall.Got("POST", "/waterfall/pano").Body)["path"]);
 			hall.ModeIs("瀑布導覽 > 自然 > 古道 環景1");
 			var ball = Go("MediaManager/PanoBall");
@@ -120,6 +126,26 @@ public class ProjectionTests
 			hall.Do("click Canvas/Nav/BackBtn");
 			hall.Got("POST", "/waterfall/closepano");
 			hall.ModeIs("");
+		}
+	}
+
+	[Fact]
+	public void PanoramaImagesAndItsClosingThatFailAreTriedAgainASecondLater()
+	{
+		using (var images = new Mute(true))
+		using (var hall = PanoramaPage(h => new[] { new { title = "環景", type = 4, thumb = images.Url + "/t.png", path = images.Url + "/p.png" } }))
+		{
+			hall.Until(() => images.Requests >= 3);
+			hall.Wait(2f);
+			Assert.InRange(images.Requests, 5, 12);
+			using (var failing = new Mute(true))
+			{
+				Config.instance.ServerUrl = failing.Url;
+				hall.Do("click Canvas/Nav/BackBtn");
+				hall.Until(() => Mode.text.StartsWith("連線問題"));
+				hall.Wait(2f);
+				Assert.InRange(failing.Requests, 2, 4);
+			}
 		}
 	}
 
@@ -189,6 +215,8 @@ public class ProjectionTests
 			hall.Do("click Canvas/LvPPage/LiveBtn");
 			Assert.Equal("feed8", JObject.Parse(hall.Got("POST", "/live/start").Body)["Feed"]);
 			hall.ModeIs("活動直播 > 直播8");
+
+			hall.AsksOnceOfASlowServer("click Canvas/Nav/BackBtn");
 		}
 	}
 

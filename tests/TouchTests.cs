@@ -106,6 +106,8 @@ public class TouchTests
 			hall.Do("click Canvas/LvTPage/LiveBtn");
 			Assert.Equal("feed8", JObject.Parse(hall.Got("POST", "/touchlive/start").Body)["feed"]);
 			hall.ModeIs("活動直播 > 牆8");
+
+			hall.AsksOnceOfASlowServer("click Canvas/Nav/BackBtn");
 		}
 	}
 }

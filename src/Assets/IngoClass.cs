@@ -39,9 +39,13 @@ public class InfoClass : MonoBehaviour {
 	public Vector3 PopLoc;
 
 	GameObject p;
+	bool isListPending;
 
 	void SendListRequest () {
+		if (isListPending) return;
+		isListPending = true;
 		HTTPRequest request = new HTTPRequest(new System.Uri(Config.instance.ServerUrl+InfosUrl), (req, resp) =>{
+			isListPending = false;
 			switch (req.State)
 			{
 				case HTTPRequestStates.Finished:

@@ -27,6 +27,7 @@ public class LvPTheme : MonoBehaviour
     public Vector3 PopLoc;
 
     GameObject p;
+    bool isListPending;
 
 
 
@@ -42,8 +43,11 @@ public class LvPTheme : MonoBehaviour
 
     private void SendListRequest()
     {
+        if (isListPending) return;
+        isListPending = true;
         HTTPRequest request = new HTTPRequest(new Uri(Config.instance.ServerUrl + LvsUrl), (req, resp) =>
         {
+            isListPending = false;
             switch (req.State)
             {
                 // The request finished without any problem.

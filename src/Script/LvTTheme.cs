@@ -26,6 +26,7 @@ public class LvTTheme : MonoBehaviour
     public Vector3 PopLoc;
 
     GameObject p;
+    bool isListPending;
 
 
 
@@ -35,8 +36,11 @@ public class LvTTheme : MonoBehaviour
 
     private void SendListRequest()
     {
+        if (isListPending) return;
+        isListPending = true;
         HTTPRequest request = new HTTPRequest(new Uri(Config.instance.ServerUrl + LvsUrl), (req, resp) =>
         {
+            isListPending = false;
             switch (req.State)
             {
                 // The request finished without any problem.

@@ -22,6 +22,7 @@ namespace BestHTTP
 	public class HTTPResponse
 	{
 		public byte[] Data { get; internal set; }
+		public bool IsSuccess { get; internal set; }
 		public string DataAsText { get { return Data == null ? null : Encoding.UTF8.GetString(Data); } }
 	}
 
@@ -123,7 +124,7 @@ namespace BestHTTP
 					else message.Headers.TryAddWithoutValidation(h.Key, h.Value);
 				}
 				using (var reply = await client.SendAsync(message, cancel.Token))
-					return new HTTPResponse { Data = await reply.Content.ReadAsByteArrayAsync(cancel.Token) };
+					return new HTTPResponse { Data = await reply.Content.ReadAsByteArrayAsync(cancel.Token), IsSuccess = reply.IsSuccessStatusCode };
 			}
 		}
 

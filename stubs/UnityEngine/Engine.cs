@@ -27,6 +27,8 @@ namespace UnityEngine
 			foreach (var co in Engine.coroutines.Where(c => ReferenceEquals(c.owner, this))) co.stopped = true;
 		}
 
+		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0f); }
+
 		public void InvokeRepeating(string methodName, float time, float repeatRate)
 		{
 			Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, next = Time.time + time, rate = repeatRate });

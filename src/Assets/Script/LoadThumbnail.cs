@@ -18,9 +18,11 @@ public class LoadThumbnail : MonoBehaviour
             {
                 // The request finished without any problem.
                 case HTTPRequestStates.Finished:
+                    if (resp.IsSuccess)
                     {
                         Texture2D texture = new Texture2D(0, 0);
                         texture.LoadImage(resp.Data);
+                        Destroy(this.GetComponent<RawImage>().texture);
                         this.GetComponent<RawImage>().texture = texture;
                     }
                     break;
@@ -28,25 +30,24 @@ public class LoadThumbnail : MonoBehaviour
                 // The request finished with an unexpected error. The request's Exception property may contain more info about the error.
                 case HTTPRequestStates.Error:
                     Debug.LogError("Request Finished with Error! " + (req.Exception != null ? (req.Exception.Message + "\n" + req.Exception.StackTrace) : "No Exception"));
-                    RequestImage();
+                    Invoke("RequestImage", 1f);
                     break;
 
                 // The request aborted, initiated by the user.
                 case HTTPRequestStates.Aborted:
                     Debug.LogWarning("Request Aborted!");
-                    RequestImage();
                     break;
 
                 // Ceonnecting to the server is timed out.
                 case HTTPRequestStates.ConnectionTimedOut:
                     Debug.LogError("Connection Timed Out!");
-                    RequestImage();
+                    Invoke("RequestImage", 1f);
                     break;
 
                 // The request didn't finished in the given time.
                 case HTTPRequestStates.TimedOut:
                     Debug.LogError("Processing the request Timed Out!");
-                    RequestImage();
+                    Invoke("RequestImage", 1f);
                     break;
             }
         });
@@ -60,5 +61,9 @@ public class LoadThumbnail : MonoBehaviour
     private void OnEnable()
     {
         RequestImage();
+    }
+    private void OnDisable()
+    {
+        CancelInvoke("RequestImage");
     }
 }

@@ -175,6 +175,7 @@ public class VRPano : MonoBehaviour
     {
         for (int i = 0; i < li.Count; i++)
         {
+            Destroy(li[i].GetComponent<RawImage>().texture);
             Destroy(li[i]);
         }
         li.Clear();

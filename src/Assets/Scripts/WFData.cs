@@ -52,7 +52,7 @@ public class WFData : MonoBehaviour
 					else
 					{
 						Nav.GetComponent<Nav>().ModeInfoChanged(confirm.Message, true);
-						ClosePanoRequest();
+						Invoke("ClosePanoRequest", 1f);
 					}
 					break;
 
@@ -67,7 +67,7 @@ public class WFData : MonoBehaviour
 					{
 						Nav.GetComponent<Nav>().ModeInfoChanged("連線問題", true);
 					}
-					ClosePanoRequest();
+					Invoke("ClosePanoRequest", 1f);
 					break;
 
 				// The request aborted, initiated by the user.
@@ -79,14 +79,14 @@ public class WFData : MonoBehaviour
 				case HTTPRequestStates.ConnectionTimedOut:
 					Debug.LogError("Connection Timed Out!");
 					Nav.GetComponent<Nav>().ModeInfoChanged("連線逾時", true);
-					ClosePanoRequest();
+					Invoke("ClosePanoRequest", 1f);
 					break;
 
 				// The request didn't finished in the given time.
 				case HTTPRequestStates.TimedOut:
 					Debug.LogError("Processing the request Timed Out!");
 					Nav.GetComponent<Nav>().ModeInfoChanged("處理逾時", true);
-					ClosePanoRequest();
+					Invoke("ClosePanoRequest", 1f);
 					break;
 			}
 		});

@@ -167,6 +167,7 @@ public class WaterfallPano : MonoBehaviour
 	{
 		for (int i = 0; i < li.Count; i++)
 		{
+			Destroy(li[i].GetComponent<RawImage>().texture);
 			Destroy(li[i]);
 		}
 		li.Clear();

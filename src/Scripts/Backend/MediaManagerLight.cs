@@ -105,6 +105,7 @@ public class MediaManagerLight : MonoBehaviour {
         }
 
         yield return new WaitForSeconds(1);
+        while (player.Info.GetDurationMs() <= 0) yield return 0;
 
         StopAllCoroutines();
         videoLength = player.Info.GetDurationMs();
@@ -187,7 +188,6 @@ public class MediaManagerLight : MonoBehaviour {
     public void CameraRot(Vector3 rot) {
         camRot += rot;
         cam.transform.rotation = Quaternion.Euler(camRot);
-        cam.transform.Rotate(rot);
     }
 
     public Camera cam;

@@ -65,7 +65,7 @@ public class MqttHelper : MonoBehaviour {
     }
 
     private void Stop() {
-        if (_client.IsConnected && Application.isEditor) {
+        if (_client.IsConnected) {
             Debug.Log("Client disconnecting\n");
 
             _client.Disconnect();

@@ -17,29 +17,29 @@ public class PanoLoader : MonoBehaviour {
                 // The request finished without any problem.
                 case HTTPRequestStates.Finished:
                     var tmp = new Texture2D(2, 2);
-                    tmp.LoadImage(response.Data);
+                    if (response.IsSuccess) tmp.LoadImage(response.Data);
+                    Destroy(gameObject.GetComponent<MeshRenderer>().material.mainTexture);
                     gameObject.GetComponent<MeshRenderer>().material.mainTexture = tmp;
                     isReqDone = true;
                     break;
                 // The request finished with an unexpected error. The request's Exception property may contain more info about the error.
                 case HTTPRequestStates.Error:
                     Debug.LogError("Request Finished with Error! " + (request.Exception != null ? (request.Exception.Message + "\n" + request.Exception.StackTrace) : "No Exception"));
-                    RequestImage();
+                    Invoke("RequestImage", 1f);
                     break;
                 // The request aborted, initiated by the user.
                 case HTTPRequestStates.Aborted:
                     Debug.LogWarning("Request Aborted!");
-                    RequestImage();
                     break;
                 // Connecting to the server is timed out.
                 case HTTPRequestStates.ConnectionTimedOut:
                     Debug.LogError("Connection Timed Out!");
-                    RequestImage();
+                    Invoke("RequestImage", 1f);
                     break;
                 // The request didn't finished in the given time.
                 case HTTPRequestStates.TimedOut:
                     Debug.LogError("Processing the request Timed Out!");
-                    RequestImage();
+                    Invoke("RequestImage", 1f);
                     break;
             }
         });
@@ -56,6 +56,7 @@ public class PanoLoader : MonoBehaviour {
     }
 
     private void OnDisable() {
+        CancelInvoke("RequestImage");
         Destroy(gameObject.GetComponent<MeshRenderer>().material.mainTexture);
     }
 }

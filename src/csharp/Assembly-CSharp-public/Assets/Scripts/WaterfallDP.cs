@@ -40,7 +40,8 @@ public class WaterfallDP : MonoBehaviour {
 	JW.Pager pg = new JW.Pager(0, 1, 10, 10);
 	List<GameObject> li = new List<GameObject>();
 	GameObject p;
-	int guideInd;
+	string guideTitle;
+	bool isListPending;
 
 	// Use this for initialization
 	void Start () {
@@ -51,7 +52,10 @@ public class WaterfallDP : MonoBehaviour {
 	}
 	
 	void SendListRequest() {
+		if (isListPending) return;
+		isListPending = true;
 		BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(new Uri(Config.instance.ServerUrl + DPUrl + "?id=" + DPIndex.ToString()), (req, resp) => {
+			isListPending = false;
 		    switch (req.State)
 		    {
 		        // The request finished without any problem.
@@ -348,7 +352,7 @@ public class WaterfallDP : MonoBehaviour {
 
 	private void GuideBtnClick(int ind) {
 		SendGuideRequest(ind);
-		guideInd = ind;
+		guideTitle = WFData.instance.DLLocs.locations[ind].title;
 	}
 
 	public void CloseGuideClick() {
@@ -430,7 +434,7 @@ public class WaterfallDP : MonoBehaviour {
 					c.ConvertRes(resp.DataAsText);
 					if(c.IsSuccess){
 						string str;
-						str = DPInfo[DPIndex] + " > " + WFData.instance.DLLocs.locations[guideInd].title;
+						str = DPInfo[DPIndex] + " > " + guideTitle;
 						Nav.GetComponent<Nav>().ModeInfoChanged(str, false);
 					}
 					else {

@@ -24,10 +24,10 @@ public class VirtualKeyboard : MonoBehaviour
 
     public void HideTouchKeyboard()
     {
-        uint WM_CLOSE = 0x0112;
+        uint WM_SYSCOMMAND = 0x0112;
         int SC_CLOSE = 0xF060;
         var handle = FindWindow("IPTip_Main_Window", null);
-        PostMessage(handle, WM_CLOSE, SC_CLOSE, 0);
+        PostMessage(handle, WM_SYSCOMMAND, SC_CLOSE, 0);
     }
 
     /// <summary>

@@ -33,20 +33,20 @@ public class ProjectMode : MonoBehaviour
 
     public void WaterfallBtnClicked()
     {
-        ExeRequest(ProjectMode.mode.Waterfall);
+        ExeRequest(mode.Waterfall);
     }
 
     public void VRBtnClicked()
     {
-        ExeRequest(ProjectMode.mode.VR);
+        ExeRequest(mode.VR);
     }
 
     public void LiveBtnClicked()
     {
-        ExeRequest(ProjectMode.mode.Live);
+        ExeRequest(mode.Live);
     }
 
-    void ExeRequest(ProjectMode.mode m)
+    void ExeRequest(mode m)
     {
         HTTPRequest request = new HTTPRequest(new Uri(Config.instance.ServerUrl + exeUrl[(int)m]), HTTPMethods.Post, (req, resp) =>
         {

@@ -25,7 +25,7 @@ public class TouchMode : MonoBehaviour
 
     public void InfoClicked()
     {
-        ExeRequest(TouchMode.mode.Info);
+        ExeRequest(mode.Info);
     }
 
     public void BrowseClicked()
@@ -35,10 +35,10 @@ public class TouchMode : MonoBehaviour
 
     public void LiveClicked()
     {
-        ExeRequest(TouchMode.mode.Live);
+        ExeRequest(mode.Live);
     }
 
-    void ExeRequest(TouchMode.mode m)
+    void ExeRequest(mode m)
     {
         HTTPRequest request = new HTTPRequest(new Uri(Config.instance.ServerUrl + exeUrl[(int)m]), HTTPMethods.Post, (req, resp) =>
         {

@@ -50,7 +50,7 @@ public class VRFiles : MonoBehaviour
             }
             else
             {
-                FDFiles = DLFiles.Where(File => File.type == DPFilter.GetComponent<Dropdown>().value - 1).ToList();
+                FDFiles = DLFiles.Where(file => file.type == DPFilter.GetComponent<Dropdown>().value - 1).ToList();
             }
             LayoutFiles(0);
         }
@@ -87,7 +87,7 @@ public class VRFiles : MonoBehaviour
                 p = new Vector3(filePos.x + (j - 4) * fileXOffset, filePos.y + fileYOffset, filePos.z);
             }
 
-            GameObject file = UnityEngine.Object.Instantiate(filePre, new Vector3(p.x, p.y, p.z), Quaternion.identity, fileParent.transform);
+            GameObject file = Instantiate(filePre, p, Quaternion.identity, fileParent.transform);
 
             int id = i;
             file.GetComponent<Button>().onClick.AddListener(() => FileClicked(id));

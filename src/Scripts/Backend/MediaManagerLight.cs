@@ -59,13 +59,13 @@ public class MediaManagerLight : MonoBehaviour {
             var currentTime = player.Control.GetCurrentTimeMs();
             switch (side) {
             case Side.X:
-                if (currentTime > 361 * msPerFrame) {
+                if (currentTime > (int)Side.Y * msPerFrame) {
                     player.Rewind(false);
                 }
                 break;
             case Side.Y:
                 if (currentTime >= videoLength) {
-                    SetFrame(361);
+                    SetFrame((int)Side.Y);
                 }
                 break;
             }
@@ -170,7 +170,7 @@ public class MediaManagerLight : MonoBehaviour {
                 if (currentTime >= videoLength) { player.Rewind(false); }
                 break;
             case Side.Y:
-                if (currentTime > 361 * msPerFrame) { pass = true;  }
+                if (currentTime > (int)Side.Y * msPerFrame) { pass = true;  }
                 break;
             }
             yield return 0;
@@ -242,13 +242,13 @@ public class MediaManagerLight : MonoBehaviour {
 
         switch (side) {
         case Side.X:
-            if (newFrame > 361 * msPerFrame) {
+            if (newFrame > (int)Side.Y * msPerFrame) {
                 newFrame = 0;
             }
             break;
         case Side.Y:
             if (newFrame > videoLength) {
-                newFrame = 361 * msPerFrame;
+                newFrame = (int)Side.Y * msPerFrame;
             }
             break;
         }
@@ -265,7 +265,7 @@ public class MediaManagerLight : MonoBehaviour {
             }
             break;
         case Side.Y:
-            if (newFrame < 361 * msPerFrame) {
+            if (newFrame < (int)Side.Y * msPerFrame) {
                 newFrame = videoLength - 40;
             }
             break;

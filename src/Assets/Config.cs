@@ -22,8 +22,8 @@ public class Config : MonoBehaviour
 
 	public void updateConfig()
 	{
-        string dir = Application.streamingAssetsPath + "/config.txt";
-        var strFile = File.ReadAllText(dir);
+        string path = Application.streamingAssetsPath + "/config.txt";
+        var strFile = File.ReadAllText(path);
         this.ServerUrl = JsonConvert.DeserializeObject<Config.Data>(strFile).ServerUrl;
         this.playSpeed = JsonConvert.DeserializeObject<Config.Data>(strFile).playSpeed;
         this.MqttUrl = JsonConvert.DeserializeObject<Config.Data>(strFile).MqttUrl;
